@@ -26,7 +26,12 @@ namespace League_and_Elo_Tracker.Pages
                 Owner = Window.GetWindow(this)
             };
 
-            if (dialog.ShowDialog() != true) return;
+            // A cancelled add also goes through the view model, which clears the name and reports it.
+            if (dialog.ShowDialog() != true)
+            {
+                viewModel.CancelAddPlayerCommand.Execute(null);
+                return;
+            }
 
             // The name goes through the view model's command so adding a player follows a single
             // path.

@@ -361,10 +361,6 @@ namespace League_and_Elo_Tracker.Services
                 // changed for the remaining player.
                 if (winner != null && loser != null)
                 {
-                    // Recalculate Elo
-                    int winnerOldElo = match.WinnerNewElo - match.WinnerEloChange;
-                    int loserOldElo = match.LoserNewElo - match.LoserEloChange;
-                                
                     // Reverse stats based on whether it was a draw or win
                     if (match.IsDraw)
                     {
@@ -378,14 +374,14 @@ namespace League_and_Elo_Tracker.Services
                     }
                                 
                     winner.TotalMatches--;
-                    // The current rating is overwritten with the rating from before this match, so
-                    // any rating change from later matches by this player is lost.
-                    winner.CurrentElo = winnerOldElo;
+                    // Only this match's own change is taken off the current rating, so the changes
+                    // from later matches by this player are kept.
+                    winner.CurrentElo -= match.WinnerEloChange;
                                 
                     // HighestElo and LowestElo are not touched here, so a peak or low reached in
                     // this match stays recorded.
                     loser.TotalMatches--;
-                    loser.CurrentElo = loserOldElo;
+                    loser.CurrentElo -= match.LoserEloChange;
                 }
                             
                 // Remove match

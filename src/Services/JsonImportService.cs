@@ -81,4 +81,18 @@ namespace League_and_Elo_Tracker.Services
         public int? Score { get; set; }
         public bool HasAnyData { get; set; }
     }
+
+    /// <summary>
+    /// One match as read from a CSV line; HasTime is false for a date-only value, which the import
+    /// re-spaces to its own minute of that day.
+    /// </summary>
+    internal sealed class CsvMatch
+    {
+        public Player Winner { get; set; } = null!;
+        public Player Loser { get; set; } = null!;
+        public int WinnerScore { get; set; }
+        public int LoserScore { get; set; }
+        public DateTime MatchDate { get; set; }
+        public bool HasTime { get; set; }
+    }
 }

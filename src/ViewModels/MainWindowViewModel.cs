@@ -452,7 +452,11 @@ namespace League_and_Elo_Tracker.ViewModels
                     return;
                 }
 
-                var match = await _dataService.AddMatchAsync(SelectedWinner.Id, SelectedLoser.Id, WinnerScore, LoserScore, MatchDate);
+                // The higher score wins, so Player 2 goes first, with the scores swapped, when
+                // their score is higher.
+                var match = LoserScore > WinnerScore
+                    ? await _dataService.AddMatchAsync(SelectedLoser.Id, SelectedWinner.Id, LoserScore, WinnerScore, MatchDate)
+                    : await _dataService.AddMatchAsync(SelectedWinner.Id, SelectedLoser.Id, WinnerScore, LoserScore, MatchDate);
 
 
                 // Refreshes before clearing the form so the new ratings and ranks appear; a
