@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -78,11 +79,12 @@ namespace League_and_Elo_Tracker.Tests
                 "Alice,ALICE,1,0,2026-01-01\n" +
                 "Alice,Bob,2,0,2026-01-02\n" +
                 "Bob,Alice,2,1,2026-01-02\n" +
+                "Alice,Bob,0,2,2026-01-03\n" +
                 "Alice,Bob,1,0,not a date\n");
 
             var result = await importExportService.ImportMatchesFromCsvAsync(scores);
 
-            Assert.Equal(3, result.SuccessCount);
+            Assert.Equal(4, result.SuccessCount);
             Assert.Equal(3, result.Errors.Count);
             Assert.Contains("at least 4 columns", result.Errors[0]);
             Assert.Contains("Invalid winner score '-1'", result.Errors[1]);
@@ -90,6 +92,8 @@ namespace League_and_Elo_Tracker.Tests
             Assert.Contains("Invalid date 'not a date'", Assert.Single(result.Warnings));
             var sameDay = dataService.GetAllMatches().Take(2).Select(m => m.MatchDate);
             Assert.Equal(new[] { new DateTime(2026, 1, 2), new DateTime(2026, 1, 2, 0, 1, 0) }, sameDay);
+            var secondScoreHigher = dataService.GetAllMatches()[2];
+            Assert.Equal(("Bob", "Alice", 2, 0), (secondScoreHigher.WinnerName, secondScoreHigher.LoserName, secondScoreHigher.WinnerScore, secondScoreHigher.LoserScore));
 
             var badResult = TestSupport.TempFile(".csv", "Winner,Loser,Result\nAlice,Bob,Maybe\n");
             Assert.Contains("Invalid result 'Maybe'", Assert.Single((await importExportService.ImportMatchesFromCsvAsync(badResult)).Errors));
@@ -103,6 +107,7 @@ namespace League_and_Elo_Tracker.Tests
             var file = TestSupport.TempFile(".xlsx");
             using (var workbook = new XLWorkbook())
             {
+                workbook.Properties.Created = new DateTime(2026, 3, 1, 9, 30, 0);
                 var sheet = workbook.AddWorksheet("Round 1");
                 sheet.Cell(1, 1).Value = 1;
                 sheet.Cell(1, 2).Value = "Alice";
@@ -129,7 +134,7 @@ namespace League_and_Elo_Tracker.Tests
             var matches = dataService.GetAllMatches();
             Assert.Equal(("Alice", "Bob", 3, 1, false), (matches[0].WinnerName, matches[0].LoserName, matches[0].WinnerScore, matches[0].LoserScore, matches[0].IsDraw));
             Assert.Equal(("Carol", "Alice", 2, 2, true), (matches[1].WinnerName, matches[1].LoserName, matches[1].WinnerScore, matches[1].LoserScore, matches[1].IsDraw));
-            Assert.Equal(DateTime.Today.AddMinutes(1), matches[1].MatchDate);
+            Assert.Equal(new DateTime(2026, 3, 1, 0, 1, 0), matches[1].MatchDate);
 
             var again = await importExportService.ImportLeagueRoundsFromExcelAsync(file);
             Assert.Equal(0, again.SuccessCount);
@@ -142,6 +147,9 @@ namespace League_and_Elo_Tracker.Tests
         [Fact]
         public async Task Exports_WriteHeaderAndRows_BestRatingAndNewestMatchFirst_QuotingCommas()
         {
+            // A culture with a decimal comma and its own time separator and minus sign; the files
+            // must not change with it.
+            CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
             var dataService = await TestSupport.StartAsync();
             var importExportService = new ImportExportService(dataService);
             var ann = await dataService.AddPlayerAsync("Smith, Ann");

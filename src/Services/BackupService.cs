@@ -135,27 +135,26 @@ namespace League_and_Elo_Tracker.Services
                 // CreateZipBackupAsync.
                 using (ZipArchive archive = ZipFile.OpenRead(selectedZipPath))
                 {
-                    // Extract players.json
+                    // Both entries are looked up before either is extracted, and the flags record
+                    // which of them the archive holds; an archive that holds only one of the two
+                    // files leaves both live files untouched when the incomplete-backup error is
+                    // thrown below.
                     ZipArchiveEntry? playersEntry = archive.GetEntry("players.json");
-                    if (playersEntry != null)
-                    {
-                        // Each entry overwrites its live file as soon as it is found. If the
-                        // archive holds only one of the two files, that file has already been
-                        // replaced when the incomplete-backup error is thrown below.
-                        playersEntry.ExtractToFile(_playersFilePath, overwrite: true);
-                        playersExtracted = true;
-                    }
-
-                    // Extract matches.json
                     ZipArchiveEntry? matchesEntry = archive.GetEntry("matches.json");
-                    if (matchesEntry != null)
+                    playersExtracted = playersEntry != null;
+                    matchesExtracted = matchesEntry != null;
+
+                    if (playersEntry != null && matchesEntry != null)
                     {
+                        // Extract players.json
+                        playersEntry.ExtractToFile(_playersFilePath, overwrite: true);
+
+                        // Extract matches.json
                         matchesEntry.ExtractToFile(_matchesFilePath, overwrite: true);
-                        matchesExtracted = true;
                     }
                 }
 
-                // Verify both files were extracted
+                // Verify both files were in the archive
                 if (!playersExtracted || !matchesExtracted)
                 {
                     // The message lists whichever names are missing, joined by " and " only when

@@ -69,9 +69,19 @@ namespace League_and_Elo_Tracker.Services
                     }
                     catch (Exception ex)
                     {
-                        // A failed move is logged and not rethrown, so startup continues; the load
-                        // will then create an empty file in its place.
+                        // A failed move is logged and not rethrown, so startup continues; the file
+                        // is copied instead, over any part the move wrote, so its data is still
+                        // loaded, and only when the copy fails too does the load create an empty
+                        // file in its place.
                         Logger.Log(ex, $"Failed to move {source} into the Data folder");
+                        try
+                        {
+                            File.Copy(source, destination, overwrite: true);
+                        }
+                        catch (Exception copyEx)
+                        {
+                            Logger.Log(copyEx, $"Failed to copy {source} into the Data folder");
+                        }
                     }
                 }
             }

@@ -134,8 +134,9 @@ namespace League_and_Elo_Tracker.Services
                             continue;
 
                         // This source file does not include real historical dates; preserve workbook order by
-                        // assigning a synthetic timestamp that moves forward one minute per parsed match.
-                        parsedMatch.MatchDate = DateTime.Today.AddMinutes(syntheticDayOffset++);
+                        // assigning a synthetic timestamp that moves forward one minute per parsed match from
+                        // the workbook's creation day, so importing it again on a later day gives the same times.
+                        parsedMatch.MatchDate = workbook.Properties.Created.Date.AddMinutes(syntheticDayOffset++);
 
                         importedMatches.Add(parsedMatch);
                         seenNames.Add(parsedMatch.WinnerName);
@@ -308,6 +309,13 @@ namespace League_and_Elo_Tracker.Services
                             continue;
                         }
 
+                        // The higher score wins, so a row whose second score is higher is stored swapped.
+                        if (loserScore > winnerScore)
+                        {
+                            (winner, loser, winnerName, loserName) = (loser, winner, loserName, winnerName);
+                            (winnerScore, loserScore) = (loserScore, winnerScore);
+                        }
+
                         // Parse date
                         DateTime matchDate = DateTime.Now;
                         if (!string.IsNullOrWhiteSpace(dateStr))
@@ -373,9 +381,9 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var player in players)
                 {
-                    csvContent.AppendLine($"{EscapeCsvField(player.Name)},{player.CurrentElo}," +
+                    csvContent.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo}," +
                                         $"{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws}," +
-                                        $"{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}");
+                                        $"{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}"));
                 }
 
                 await File.WriteAllTextAsync(filePath, csvContent.ToString(), Encoding.UTF8);
@@ -428,9 +436,9 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var match in matches)
                 {
-                    csvContent.AppendLine($"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)}," +
+                    csvContent.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)}," +
                                         $"{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange}," +
-                                        $"{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}");
+                                        $"{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}"));
                 }
 
                 await File.WriteAllTextAsync(filePath, csvContent.ToString(), Encoding.UTF8);

@@ -4,9 +4,9 @@
  * and parses it into intermediate matches. It then calls DataService once per new player or match
  * and records every outcome in an ImportResult instead of throwing, so even a missing file comes
  * back as a "Fatal error" entry. The workbook path splits sheets into row blocks, adds all unknown
- * players before any match, and stamps matches with minute offsets from today. The CSV match path
- * orders its rows by date before storing them. Exports build the whole file in memory and rethrow
- * failures with context.
+ * players before any match, and stamps matches with minute offsets from the day the workbook was
+ * created. The CSV match path orders its rows by date before storing them. Exports build the whole
+ * file in memory and rethrow failures with context.
  */
 using System;
 using System.Collections.Generic;
@@ -199,12 +199,12 @@ namespace League_and_Elo_Tracker.Services
                             continue;
                         }
 
-                        // Each accepted match is timed at today's midnight plus its running index:
-                        // the first at 00:00, the fifth at 00:04. Later blocks therefore sort
-                        // after earlier ones, and importing the same workbook again on the same
-                        // day reproduces the same times, which lets the duplicate check below
-                        // recognise them.
-                        workbookMatch.MatchDate = DateTime.Today.AddMinutes(syntheticTimeOffset++);
+                        // Each accepted match is timed at midnight of the workbook's creation day
+                        // plus its running index: the first at 00:00, the fifth at 00:04. Later
+                        // blocks therefore sort after earlier ones, and importing the same
+                        // workbook again on any day reproduces the same times, which lets the
+                        // duplicate check below recognise them.
+                        workbookMatch.MatchDate = workbook.Properties.Created.Date.AddMinutes(syntheticTimeOffset++);
                         importedMatches.Add(workbookMatch);
                         playerNames.Add(workbookMatch.WinnerName);
                         playerNames.Add(workbookMatch.LoserName);
@@ -407,8 +407,8 @@ namespace League_and_Elo_Tracker.Services
                             var loserMatchPointsText = parts[3].Trim();
 
                             // Scores must parse as integers of zero or more, so "2.5" or "-1"
-                            // rejects the line. The two scores are not compared, so a winner score
-                            // below the loser score is accepted.
+                            // rejects the line. The higher score wins, so a row whose second score
+                            // is higher is stored with the names and scores swapped.
                             if (!int.TryParse(winnerMatchPointsText, out winnerMatchPoints) || winnerMatchPoints < 0)
                             {
                                 result.Errors.Add($"Line skipped: Invalid winner score '{winnerMatchPointsText}' (must be non-negative)");
@@ -419,6 +419,12 @@ namespace League_and_Elo_Tracker.Services
                             {
                                 result.Errors.Add($"Line skipped: Invalid loser score '{loserMatchPointsText}' (must be non-negative)");
                                 continue;
+                            }
+
+                            if (loserMatchPoints > winnerMatchPoints)
+                            {
+                                (winnerName, loserName) = (loserName, winnerName);
+                                (winnerMatchPoints, loserMatchPoints) = (loserMatchPoints, winnerMatchPoints);
                             }
                         }
 
@@ -635,8 +641,8 @@ namespace League_and_Elo_Tracker.Services
             try
             {
                 // Standings are sorted by CurrentElo, highest first; names go through
-                // EscapeCsvField, numbers are written as they are, and WinPercentage has two
-                // decimals.
+                // EscapeCsvField, numbers are written in the invariant culture, and WinPercentage
+                // has two decimals with a decimal point.
                 var players = _dataService.GetAllPlayers().OrderByDescending(p => p.CurrentElo).ToList();
                 var csv = new StringBuilder();
 
@@ -644,7 +650,7 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var player in players)
                 {
-                    csv.AppendLine($"{EscapeCsvField(player.Name)},{player.CurrentElo},{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws},{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}");
+                    csv.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo},{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws},{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}"));
                 }
 
                 await File.WriteAllTextAsync(filePath, csv.ToString(), Encoding.UTF8);
@@ -688,8 +694,9 @@ namespace League_and_Elo_Tracker.Services
         {
             try
             {
-                // Newest first, with dates written as yyyy-MM-dd HH:mm:ss; player names are
-                // escaped and the Elo columns are copied from each stored match.
+                // Newest first, with dates written as yyyy-MM-dd HH:mm:ss and numbers in the
+                // invariant culture; player names are escaped and the Elo columns are copied from
+                // each stored match.
                 var matches = _dataService.GetAllMatches().OrderByDescending(m => m.MatchDate).ToList();
                 var csv = new StringBuilder();
 
@@ -697,7 +704,7 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var match in matches)
                 {
-                    csv.AppendLine($"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)},{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange},{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}");
+                    csv.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)},{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange},{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}"));
                 }
 
                 await File.WriteAllTextAsync(filePath, csv.ToString(), Encoding.UTF8);
