@@ -381,9 +381,9 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var player in players)
                 {
-                    csvContent.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo}," +
+                    csvContent.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo}," +
                                         $"{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws}," +
-                                        $"{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}"));
+                                        $"{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}");
                 }
 
                 await File.WriteAllTextAsync(filePath, csvContent.ToString(), Encoding.UTF8);
@@ -436,9 +436,9 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var match in matches)
                 {
-                    csvContent.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)}," +
+                    csvContent.AppendLine(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)}," +
                                         $"{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange}," +
-                                        $"{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}"));
+                                        $"{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}");
                 }
 
                 await File.WriteAllTextAsync(filePath, csvContent.ToString(), Encoding.UTF8);

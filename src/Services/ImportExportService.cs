@@ -650,7 +650,7 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var player in players)
                 {
-                    csv.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo},{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws},{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}"));
+                    csv.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsvField(player.Name)},{player.CurrentElo},{player.HighestElo},{player.LowestElo},{player.Wins},{player.Draws},{player.Losses},{player.TotalMatches},{player.WinPercentage:F2}");
                 }
 
                 await File.WriteAllTextAsync(filePath, csv.ToString(), Encoding.UTF8);
@@ -704,7 +704,7 @@ namespace League_and_Elo_Tracker.Services
 
                 foreach (var match in matches)
                 {
-                    csv.AppendLine(string.Create(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)},{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange},{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}"));
+                    csv.AppendLine(CultureInfo.InvariantCulture, $"{match.Id},{match.MatchDate:yyyy-MM-dd HH:mm:ss},{EscapeCsvField(match.Player1Name)},{EscapeCsvField(match.Player2Name)},{match.Player1Score},{match.Player2Score},{match.IsDraw},{match.Player1EloChange},{match.Player2EloChange},{match.Player1NewElo},{match.Player2NewElo}");
                 }
 
                 await File.WriteAllTextAsync(filePath, csv.ToString(), Encoding.UTF8);
