@@ -123,7 +123,7 @@ namespace League_and_Elo_Tracker.Services
 
                 var importedMatches = new List<WorkbookMatch>();
                 var seenNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                int syntheticDayOffset = 0;
+                int syntheticTimeOffset = 0;
 
                 foreach (var sheet in sheets)
                 {
@@ -136,7 +136,7 @@ namespace League_and_Elo_Tracker.Services
                         // This source file does not include real historical dates; preserve workbook order by
                         // assigning a synthetic timestamp that moves forward one minute per parsed match from
                         // the workbook's creation day, so importing it again on a later day gives the same times.
-                        parsedMatch.MatchDate = workbook.Properties.Created.Date.AddMinutes(syntheticDayOffset++);
+                        parsedMatch.MatchDate = workbook.Properties.Created.Date.AddMinutes(syntheticTimeOffset++);
 
                         importedMatches.Add(parsedMatch);
                         seenNames.Add(parsedMatch.WinnerName);
