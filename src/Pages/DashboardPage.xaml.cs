@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using League_and_Elo_Tracker.Models;
 
 namespace League_and_Elo_Tracker.Pages
 {

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Input;
-using League_and_Elo_Tracker.ViewModels;
 
 namespace League_and_Elo_Tracker.Pages
 {

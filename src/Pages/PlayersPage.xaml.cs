@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using League_and_Elo_Tracker.Models;
 using League_and_Elo_Tracker.ViewModels;
 
 namespace League_and_Elo_Tracker.Pages

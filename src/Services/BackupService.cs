@@ -79,10 +79,10 @@ namespace League_and_Elo_Tracker.Services
                 using (ZipArchive archive = new(zipToOpen, ZipArchiveMode.Create))
                 {
                     // Add players.json
-                    archive.CreateEntryFromFile(_playersFilePath, "players.json", System.IO.Compression.CompressionLevel.Optimal);
+                    archive.CreateEntryFromFile(_playersFilePath, "players.json", CompressionLevel.Optimal);
                     
                     // Add matches.json
-                    archive.CreateEntryFromFile(_matchesFilePath, "matches.json", System.IO.Compression.CompressionLevel.Optimal);
+                    archive.CreateEntryFromFile(_matchesFilePath, "matches.json", CompressionLevel.Optimal);
                 }
 
                 return Task.FromResult(backupPath);
@@ -125,7 +125,7 @@ namespace League_and_Elo_Tracker.Services
                 }
 
                 // Ensure Data directory exists
-                System.IO.Directory.CreateDirectory(DataService.DataDirectory);
+                Directory.CreateDirectory(DataService.DataDirectory);
 
                 // Extract files from ZIP
                 bool playersExtracted = false;

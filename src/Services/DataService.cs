@@ -38,7 +38,7 @@ namespace League_and_Elo_Tracker.Services
             _matches = new List<Match>();
             // The directory must exist before the migration moves files into it and before any
             // load or save writes there.
-            System.IO.Directory.CreateDirectory(DataDirectory);
+            Directory.CreateDirectory(DataDirectory);
             // Migration runs in the constructor, so it is done before the first load reads the
             // Data folder.
             MigrateLegacyDataFiles();

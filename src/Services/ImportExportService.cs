@@ -16,7 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
-using League_and_Elo_Tracker.Models;
 
 namespace League_and_Elo_Tracker.Services
 {

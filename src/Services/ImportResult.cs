@@ -1,14 +1,7 @@
 using System;
-using System.IO.Compression;
 using System.Text;
-using System.Text.Json;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
-using League_and_Elo_Tracker;
 using League_and_Elo_Tracker.Models;
-using League_and_Elo_Tracker.Services;
-using ClosedXML.Excel;
 
 namespace League_and_Elo_Tracker.Services
 {
