@@ -22,8 +22,8 @@ namespace League_and_Elo_Tracker.ViewModels
         private readonly BackupService _backupService;
         private readonly ImportExportService _importExportService;
 
-        private Player _selectedWinner;
-        private Player _selectedLoser;
+        private Player? _selectedWinner;
+        private Player? _selectedLoser;
         private DateTime _matchDate = DateTime.Now;
         private int _winnerScore;
         private int _loserScore;
