@@ -178,7 +178,7 @@ namespace League_and_Elo_Tracker.Models
 
         private string _name = string.Empty;
 
-        // Default constructor for JSON deserialization
+        // Default constructor, used when a new player is added
         public Player()
         {
             // A new player starts at 1500 with highest and lowest equal to the current rating.
@@ -193,7 +193,7 @@ namespace League_and_Elo_Tracker.Models
             TotalMatches = 0;
         }
 
-        // Constructor used by ViewModel
+        // Constructor used for JSON deserialization
         [JsonConstructor]
         public Player(Guid id, string name, int currentElo, int highestElo, int lowestElo, int wins, int losses, int totalMatches, int draws = 0)
         {
