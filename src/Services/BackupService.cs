@@ -128,8 +128,8 @@ namespace League_and_Elo_Tracker.Services
                 Directory.CreateDirectory(DataService.DataDirectory);
 
                 // Extract files from ZIP
-                bool playersExtracted = false;
-                bool matchesExtracted = false;
+                bool playersInArchive = false;
+                bool matchesInArchive = false;
 
                 // Entries are looked up by exact name, matching the names written by
                 // CreateZipBackupAsync.
@@ -141,8 +141,8 @@ namespace League_and_Elo_Tracker.Services
                     // thrown below.
                     ZipArchiveEntry? playersEntry = archive.GetEntry("players.json");
                     ZipArchiveEntry? matchesEntry = archive.GetEntry("matches.json");
-                    playersExtracted = playersEntry != null;
-                    matchesExtracted = matchesEntry != null;
+                    playersInArchive = playersEntry != null;
+                    matchesInArchive = matchesEntry != null;
 
                     if (playersEntry != null && matchesEntry != null)
                     {
@@ -155,15 +155,15 @@ namespace League_and_Elo_Tracker.Services
                 }
 
                 // Verify both files were in the archive
-                if (!playersExtracted || !matchesExtracted)
+                if (!playersInArchive || !matchesInArchive)
                 {
                     // The message lists whichever names are missing, joined by " and " only when
                     // both are absent.
                     throw new InvalidOperationException(
                         $"Backup ZIP file is incomplete. Missing " +
-                        $"{(!playersExtracted ? "players.json" : "")}" +
-                        $"{(!playersExtracted && !matchesExtracted ? " and " : "")}" +
-                        $"{(!matchesExtracted ? "matches.json" : "")}");
+                        $"{(!playersInArchive ? "players.json" : "")}" +
+                        $"{(!playersInArchive && !matchesInArchive ? " and " : "")}" +
+                        $"{(!matchesInArchive ? "matches.json" : "")}");
                 }
 
                 // Reload data after restore
